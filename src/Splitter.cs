@@ -38,9 +38,8 @@ namespace Compact_Suite
             {
                 this.lvw1.Clear();
                 DirectoryInfo di = new DirectoryInfo(targDir);
-                // On Windows a three-letter extension pattern also matches longer extensions, so
-                // ".tiff" files are listed too.
-                this.files = di.GetFiles("*.tif");
+                // The pattern matches ".tif" and ".tiff" files alike.
+                this.files = di.GetFiles("*.tif*");
 
                 foreach (FileInfo file in files)
                 {
@@ -51,11 +50,9 @@ namespace Compact_Suite
                     item.SubItems.Add(strInt + " KB");
                     item.SubItems.Add(file.LastWriteTime.ToShortDateString());
                     this.lvw1.Items.Add(item);
-                    // The count label is only set inside the loop, so a folder with no matches
-                    // leaves its previous text.
-                    this.docs = this.lvw1.Items.Count;
-                    this.lblDocs.Text = (this.docs) + " files";
                 }
+                this.docs = this.lvw1.Items.Count;
+                this.lblDocs.Text = (this.docs) + " files";
             }
             catch (Exception ex)
             {
@@ -332,8 +329,8 @@ namespace Compact_Suite
 
                 // Paths are later built by plain concatenation of folder and file name, so the
                 // folder must end with a separator.
-                if (!targDir.EndsWith(@"\"))
-                    targDir += @"\";
+                if (!targDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    targDir += Path.DirectorySeparatorChar;
 
                 this.lblInput.Text = targDir;
                 this.fncPopulateListView();
@@ -347,8 +344,8 @@ namespace Compact_Suite
                 this.btnSplit.Enabled = true;
                 outDir = fbd1.SelectedPath;
 
-                if (!outDir.EndsWith(@"\"))
-                    outDir += @"\";
+                if (!outDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    outDir += Path.DirectorySeparatorChar;
                 this.lblOutput.Text = outDir;
             }
         }

@@ -1,4 +1,7 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -6,19 +9,111 @@ using Xunit;
 
 namespace Compact_Suite.Tests
 {
-    public class SplitterTests
+    public class SplitterTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "splitter-" + Guid.NewGuid().ToString("N"));
+        private readonly Splitter form = new Splitter();
+
+        public SplitterTests()
+        {
+            Directory.CreateDirectory(this.root);
+            this.form.Show();
+        }
+
+        public void Dispose()
+        {
+            this.form.Dispose();
+            Directory.Delete(this.root, true);
+        }
+
+        private T Control<T>(string name) where T : Control
+        {
+            return (T)this.form.Controls[name];
+        }
+
+        private string Folder(string name, params string[] files)
+        {
+            string dir = Path.Combine(this.root, name);
+            Directory.CreateDirectory(dir);
+            foreach (string file in files)
+                File.WriteAllText(Path.Combine(dir, file), "");
+            return dir;
+        }
+
+        // Presses a button while a timer answers each modal window it opens (a dialog or a
+        // message box) with its accept button; returns the message boxes' texts.
+        private string Press(string button)
+        {
+            string text = "";
+            Timer timer = new Timer();
+            timer.Interval = 200;
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (!open.Modal || open.AcceptButton == null)
+                        continue;
+                    FieldInfo message = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (message != null)
+                        text += message.GetValue(open);
+                    open.AcceptButton.PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+            this.Control<Button>(button).PerformClick();
+            timer.Dispose();
+            return text;
+        }
+
+        private void Choose(string button, string folder)
+        {
+            FolderBrowserDialog fbd = (FolderBrowserDialog)typeof(Splitter).GetField("fbd1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.form);
+            fbd.SelectedPath = folder;
+            Assert.Equal("", this.Press(button));
+        }
+
+        private string[] Listed()
+        {
+            ListView list = this.Control<ListView>("lvw1");
+            string[] names = new string[list.Items.Count];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = list.Items[i].Text;
+            Array.Sort(names);
+            return names;
+        }
+
         [Fact]
         public void StartShowsTheWindowWithItsTitleAndIcon()
         {
-            using (Splitter form = new Splitter())
-            {
-                form.Show();
-                Application.DoEvents();
-                Assert.True(form.Visible);
-                Assert.Equal("Tiff Splitter", form.Text);
-                Assert.Equal(new Size(32, 32), form.Icon.Size);
-            }
+            Assert.True(this.form.Visible);
+            Assert.Equal("Tiff Splitter", this.form.Text);
+            Assert.Equal(new Size(32, 32), this.form.Icon.Size);
+        }
+
+        [Fact]
+        public void InputFolderListsTiffsAndCountsThemAgainForEachFolder()
+        {
+            string tiffs = this.Folder("tiffs", "a.tif", "b.tiff", "c.txt");
+            this.Choose("btnInput", tiffs);
+            Assert.Equal(tiffs + Path.DirectorySeparatorChar, this.Control<Label>("lblInput").Text);
+            Assert.Equal(new[] { "a.tif", "b.tiff" }, this.Listed());
+            Assert.Equal("2 files", this.Control<Label>("lblDocs").Text);
+            Assert.True(this.Control<Button>("btnOutput").Enabled);
+
+            this.Choose("btnInput", this.Folder("none", "c.txt"));
+            Assert.Empty(this.Listed());
+            Assert.Equal("0 files", this.Control<Label>("lblDocs").Text);
+        }
+
+        [Fact]
+        public void OutputFolderShowsItAndEnablesSplit()
+        {
+            string output = this.Folder("out");
+            this.Choose("btnInput", this.Folder("in"));
+            this.Choose("btnOutput", output);
+            Assert.Equal(output + Path.DirectorySeparatorChar, this.Control<Label>("lblOutput").Text);
+            Assert.True(this.Control<Button>("btnSplit").Enabled);
         }
     }
 }
