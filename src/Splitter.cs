@@ -126,9 +126,11 @@ namespace Compact_Suite
                             // 69.
                             this.stb1.Text = CL.fncFitString(spage, (int)(this.stb1.Width/5.5));
 
-                            // Save writes only the frame made active above, with the same Group 4
-                            // fax compression for every page.
-                            img.Save(spage, codecinf, ps);         
+                            // A single-frame copy of the frame made active above is saved, with the
+                            // same Group 4 fax compression for every page.
+                            Image page = ((Bitmap)img).Clone(new Rectangle(0, 0, img.Width, img.Height), img.PixelFormat);
+                            page.Save(spage, codecinf, ps);
+                            page.Dispose();
                         }
                         
                         img.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -114,6 +115,70 @@ namespace Compact_Suite.Tests
             this.Choose("btnOutput", output);
             Assert.Equal(output + Path.DirectorySeparatorChar, this.Control<Label>("lblOutput").Text);
             Assert.True(this.Control<Button>("btnSplit").Enabled);
+        }
+
+        private void ChooseFolders(string input, string output)
+        {
+            this.Choose("btnInput", input);
+            this.Choose("btnOutput", output);
+        }
+
+        private string Data(string file)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", file);
+        }
+
+        private static void AssertSamePixels(Bitmap expected, Bitmap actual)
+        {
+            Assert.Equal(expected.Size, actual.Size);
+            for (int x = 0; x < expected.Width; x++)
+                for (int y = 0; y < expected.Height; y++)
+                    Assert.Equal(expected.GetPixel(x, y).ToArgb(), actual.GetPixel(x, y).ToArgb());
+        }
+
+        [Fact]
+        public void SplitWritesOnePageAFileAndCopiesSinglePages()
+        {
+            string input = this.Folder("in"), output = this.Folder("out");
+            File.Copy(this.Data("scan.tif"), Path.Combine(input, "scan.tif"));
+            File.Copy(this.Data("one.tif"), Path.Combine(input, "one.tif"));
+            this.ChooseFolders(input, output);
+            this.Press("btnSelectAll");
+            Assert.Equal("", this.Press("btnSplit"));
+
+            Assert.Equal("2 Files Split.", this.Control<StatusBar>("stb1").Text);
+            Assert.Equal(File.ReadAllBytes(this.Data("one.tif")), File.ReadAllBytes(Path.Combine(output, "one.tif")));
+            using (Bitmap scan = new Bitmap(this.Data("scan.tif")))
+            {
+                for (int page = 1; page <= 3; page++)
+                {
+                    using (Bitmap split = new Bitmap(Path.Combine(output, "scan-" + page + ".tif")))
+                    {
+                        Assert.Equal(1, split.GetFrameCount(FrameDimension.Page));
+                        scan.SelectActiveFrame(FrameDimension.Page, page - 1);
+                        AssertSamePixels(scan, split);
+                    }
+                }
+            }
+            Assert.Equal(4, Directory.GetFiles(output).Length);
+        }
+
+        [Fact]
+        public void SplitWithNothingSelectedShowsTheErrorAndWritesNothing()
+        {
+            string input = this.Folder("in"), output = this.Folder("out");
+            File.Copy(this.Data("scan.tif"), Path.Combine(input, "scan.tif"));
+            this.ChooseFolders(input, output);
+            Assert.StartsWith("Error in saving:", this.Press("btnSplit"));
+            Assert.Empty(Directory.GetFiles(output));
+        }
+
+        [Fact]
+        public void FitStringKeepsShortTextsAndTheEndOfLongOnes()
+        {
+            Compact.CompactLibrary library = new Compact.CompactLibrary();
+            Assert.Equal("scan-1.tif", library.fncFitString("scan-1.tif", 10));
+            Assert.Equal(".../scan-1.tif", library.fncFitString("/tmp/out/scan-1.tif", 14));
         }
     }
 }
