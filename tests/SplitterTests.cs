@@ -74,6 +74,25 @@ namespace Compact_Suite.Tests
             Assert.Equal("", this.Press(button));
         }
 
+        private void ChooseFolders(string input, string output)
+        {
+            this.Choose("btnInput", input);
+            this.Choose("btnOutput", output);
+        }
+
+        private string Data(string file)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", file);
+        }
+
+        private static void AssertSamePixels(Bitmap expected, Bitmap actual)
+        {
+            Assert.Equal(expected.Size, actual.Size);
+            for (int x = 0; x < expected.Width; x++)
+                for (int y = 0; y < expected.Height; y++)
+                    Assert.Equal(expected.GetPixel(x, y).ToArgb(), actual.GetPixel(x, y).ToArgb());
+        }
+
         private string[] Listed()
         {
             ListView list = this.Control<ListView>("lvw1");
@@ -111,29 +130,9 @@ namespace Compact_Suite.Tests
         public void OutputFolderShowsItAndEnablesSplit()
         {
             string output = this.Folder("out");
-            this.Choose("btnInput", this.Folder("in"));
-            this.Choose("btnOutput", output);
+            this.ChooseFolders(this.Folder("in"), output);
             Assert.Equal(output + Path.DirectorySeparatorChar, this.Control<Label>("lblOutput").Text);
             Assert.True(this.Control<Button>("btnSplit").Enabled);
-        }
-
-        private void ChooseFolders(string input, string output)
-        {
-            this.Choose("btnInput", input);
-            this.Choose("btnOutput", output);
-        }
-
-        private string Data(string file)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", file);
-        }
-
-        private static void AssertSamePixels(Bitmap expected, Bitmap actual)
-        {
-            Assert.Equal(expected.Size, actual.Size);
-            for (int x = 0; x < expected.Width; x++)
-                for (int y = 0; y < expected.Height; y++)
-                    Assert.Equal(expected.GetPixel(x, y).ToArgb(), actual.GetPixel(x, y).ToArgb());
         }
 
         [Fact]
