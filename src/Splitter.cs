@@ -78,7 +78,7 @@ namespace Compact_Suite
 
         private void fncSave(string dir, string outdir)
         {
-            
+            Image img = null;
             try
             {
                 // With nothing selected this index throws, and the catch reports it before any
@@ -90,7 +90,7 @@ namespace Compact_Suite
                 for (int i = 0; i < lvw1.SelectedItems.Count; i++)
                 {
                 
-                    Image img = Image.FromFile(dir + lvw1.SelectedItems[i].Text);
+                    img = Image.FromFile(dir + lvw1.SelectedItems[i].Text);
                     Encoder enc = new Encoder(Encoder.Compression.Guid);
                     EncoderParameter e;
                     EncoderParameters ps;
@@ -142,6 +142,11 @@ namespace Compact_Suite
                         img.Dispose();
                         File.Copy(dir + lvw1.SelectedItems[i].Text, outDir + lvw1.SelectedItems[i].Text, true);
                     }   
+                    else
+                    {
+                        // A single-page file already in the output folder is skipped, and released.
+                        img.Dispose();
+                    }
                 }    
             
                 // The count covers every selected file, including single-page ones that were
@@ -151,6 +156,8 @@ namespace Compact_Suite
             }
             catch (Exception ex)
             {
+                // The image being split when the error came is released, so its file is not left open.
+                if (img != null) img.Dispose();
                 this.CL.msg("Error in saving: ", ex);
             }
         }
