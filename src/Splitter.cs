@@ -117,11 +117,9 @@ namespace Compact_Suite
                             // save each frame to its own file
                             img.SelectActiveFrame(FrameDimension.Page, j);
 
-                            int jj = j +1;
-                        
                             // Page numbers start at 1: a three-page "scan.tif" yields scan-1.tif,
                             // scan-2.tif and scan-3.tif in the output folder.
-                            spage = "" + outdir + Path.GetFileNameWithoutExtension(lvw1.SelectedItems[i].Text) + "-" + jj.ToString() + ".tif";                    
+                            spage = "" + outdir + Path.GetFileNameWithoutExtension(lvw1.SelectedItems[i].Text) + "-" + (j + 1).ToString() + ".tif";                    
                             // The length limit comes from the bar width, e.g. 384 px / 5.5 gives
                             // 69.
                             this.stb1.Text = CL.fncFitString(spage, (int)(this.stb1.Width/5.5));
